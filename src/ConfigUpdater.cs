@@ -11,7 +11,7 @@ namespace Belnelia.EnterpriseConnect.AtAdapter.Transports.IntegrationFramework.C
 	{
 		private System.ComponentModel.IContainer components;
 
-		#region Added Form Fields
+		#region Form Fields
 
 		private System.Windows.Forms.Label label1;
 		private System.Windows.Forms.TextBox _txtFile;
