@@ -317,8 +317,7 @@ namespace Belnelia.EnterpriseConnect.AtAdapter.Transports.IntegrationFramework.C
 			newNode.Attributes.Append(CreateAttribute("AllowEdit", "true", document));
 			template.AppendChild(newNode);
 
-			newNode = CreateCustomConfigurationSection(namespaceURI, document);
-			template.AppendChild(newNode);
+			template.AppendChild(CreateCustomConfigurationSection(namespaceURI, document));
 
 			return template;
 		}
@@ -338,15 +337,13 @@ namespace Belnelia.EnterpriseConnect.AtAdapter.Transports.IntegrationFramework.C
 			service.Attributes.Append(CreateAttribute("Enabled", "true", document));
 			service.Attributes.Append(CreateAttribute("Template", templateName, document));
 
-			System.Xml.XmlNode newNode = CreateBasicElement("ServiceName", name, namespaceURI, document);
-			service.AppendChild(newNode);
+			service.AppendChild(CreateBasicElement("ServiceName", name, namespaceURI, document));
 
-			newNode = CreateBasicElement("Description", description, namespaceURI, document);
+			System.Xml.XmlNode newNode = CreateBasicElement("Description", description, namespaceURI, document);
 			newNode.Attributes.Append(CreateAttribute("AllowEdit", "true", document));
 			service.AppendChild(newNode);
 
-			newNode = CreateCustomConfigurationSection(namespaceURI, document);
-			service.AppendChild(newNode);
+			service.AppendChild(CreateCustomConfigurationSection(namespaceURI, document));
 
 			return service;
 		}
